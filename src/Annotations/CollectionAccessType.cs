@@ -1,0 +1,11 @@
+using System;
+
+namespace SolviTec.Annotations {
+  [Flags]
+  public enum CollectionAccessType {
+    None = 0,
+    Read = 1,
+    ModifyExistingContent = 2,
+    UpdatedContent = 6,
+  }
+}

@@ -1,0 +1,6 @@
+using System.Data.Entity;
+using System.Data.Entity.Core.Objects;
+
+namespace SolviTec
+{
+}

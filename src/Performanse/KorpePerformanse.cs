@@ -1,0 +1,6 @@
+using SolviTec.KorpeTreking;
+using System.ComponentModel.DataAnnotations;
+
+namespace SolviTec.Performanse
+{
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel;
+using System.Data.Entity;
+using BasicUtils;
+using System.Data.Entity.Core.Objects;
+using SolviTec.Merkantil;
+using SolviTec.Mobilnost;
+using SolviTec.Analitkia;
+
+namespace SolviTec.StaniceData
+{
+    /// <summary>
+    /// The Description attributes hold the display labels. The numeric values are fixed, so stored
+    /// numbers stay stable.
+    /// </summary>
+    public enum TIPOVISTANICA { [Description("Nedefinisan")] NEDEFINISAN = 0, [Description("Računar")] RACUNAR = 1, [Description("Mobilni terminal")] MTERMINAL = 2  }
+
+
+}
