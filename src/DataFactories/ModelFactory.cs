@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlClient;
 using System.Collections.Concurrent;
-using Z.EntityFramework.Plus;
 
 namespace SolviTec.DataFactories
 {

@@ -2,9 +2,6 @@ using System.ComponentModel;
 using System.Data.Entity;
 using BasicUtils;
 using System.Data.Entity.Core.Objects;
-using SolviTec.Merkantil;
-using SolviTec.Mobilnost;
-using SolviTec.Analitkia;
 
 namespace SolviTec.StaniceData
 {

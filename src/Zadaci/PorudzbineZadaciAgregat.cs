@@ -1,5 +1,4 @@
 using BasicUtils;
-using SolviTec.Komponente;
 using System;
 using System.Data.Common;
 using System.Data.Entity;

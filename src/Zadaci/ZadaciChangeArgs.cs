@@ -1,4 +1,3 @@
-using SolviTec.Korisnici;
 using System;
 
 namespace SolviTec.Zadaci

@@ -1,0 +1,9 @@
+namespace SolviTec
+{
+    /// <summary>
+    /// An order signalled for task assignment.
+    /// </summary>
+    public class PorudzbineSignalling
+    {
+    }
+}
