@@ -268,6 +268,9 @@ TYPES = {'bit': 'boolean', 'nvarchar': 'text', 'varchar': 'text', 'nchar': 'text
 STARTS = {'SELECT', 'INSERT', 'UPDATE', 'DELETE'}
 TODAY = re.compile(r"convert\s*\(\s*datetime2\s*,\s*convert\s*\(\s*varchar\s*\(\s*255\s*\)\s*,\s*SysDateTime\s*\(\s*\)\s*,"
                    r"\s*102\s*\)\s*,\s*102\s*\)", re.I)
+# SqlConnection.GetSchema asks whether master..sysdatabases exists; here it does (sys.sysdatabases).
+IF_OBJECT = re.compile(r"\s*IF OBJECT_ID\s*\('[^']*'\)\s*IS NULL\s+EXEC sp_executesql N'(?:[^']|'')*'.*?\sELSE\s+"
+                       r"EXEC sp_executesql N'((?:[^']|'')*)'", re.I | re.S)
 SERVERPROPERTY = {'engineedition': '3', 'productversion': "'13.0.4001.0'", 'edition': "'Standard Edition'"}
 
 
@@ -386,6 +389,10 @@ def rewrite(toks, names):
 def translate(sql):
     """T-SQL batch -> list of (verb, PostgreSQL statement, parameter names)."""
     sql = TODAY.sub("date_trunc('day', localtimestamp)", sql)
+    m = IF_OBJECT.match(sql)
+    if m:
+        sql = m.group(1).replace("''", "'")
+    sql = re.sub(r'\bmaster\.(?:sys)?\.', 'sys.', sql, flags=re.I)
     result = []
     for st in split_statements(tokenize(sql)):
         verb = st[0][1].upper()
@@ -569,6 +576,7 @@ class Session(socketserver.BaseRequestHandler):
                     self.done(token, DONE_COUNT | more, CMD.get(verb, 0), max(cur.rowcount, 0))
             return True
         except psycopg2.Error as e:
+            print('error: %s\n in: %s' % (e, statements), file=sys.stderr, flush=True)
             self.error((e.pgerror or str(e)).strip())
             self.done(token, DONE_ERROR | (DONE_MORE if last_more else 0))
             return False
@@ -576,8 +584,7 @@ class Session(socketserver.BaseRequestHandler):
             cur.close()
 
     def batch(self, sql):
-        if not self.run(translate(sql), {}, TK_DONE):
-            return
+        self.run(translate(sql), {}, TK_DONE)
 
     def rpc(self, data):
         r = Reader(data)
