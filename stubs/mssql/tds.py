@@ -33,6 +33,7 @@ CMD = {'SELECT': 0xC1, 'INSERT': 0xC3, 'DELETE': 0xC4, 'UPDATE': 0xC5}
 INTN, BITN, DECIMALN, NUMERICN, FLTN, MONEYN, GUID = 0x26, 0x68, 0x6A, 0x6C, 0x6D, 0x6E, 0x24
 DATETIMN, DATEN, TIMEN, DATETIME2N, DATETIMEOFFSETN = 0x6F, 0x28, 0x29, 0x2A, 0x2B
 BIGVARBIN, BIGVARCHR, BIGBINARY, BIGCHAR, NVARCHAR, NCHAR = 0xA5, 0xA7, 0xAD, 0xAF, 0xE7, 0xEF
+IMAGE, TEXT, NTEXT = 0x22, 0x23, 0x63  # SqlClient sends long strings as ntext
 COLLATION = b'\x09\x04\xd0\x00\x34'
 PACKET = 4096
 EPOCH1900 = datetime.datetime(1900, 1, 1)
@@ -84,6 +85,10 @@ def read_typeinfo(r):
     elif t in (BIGVARCHR, BIGCHAR, NVARCHAR, NCHAR):
         info['len'] = r.u16()
         info['collation'] = r.take(5)
+    elif t in (IMAGE, TEXT, NTEXT):
+        info['len'] = r.u32()
+        if t != IMAGE:
+            info['collation'] = r.take(5)
     else:
         raise ValueError('TDS type 0x%02x is not served' % t)
     return info
@@ -128,16 +133,19 @@ def read_value(r, info):
     elif t in (BIGVARBIN, BIGBINARY, BIGVARCHR, BIGCHAR, NVARCHAR, NCHAR):
         n = r.u16()
         raw = None if n == 0xFFFF else r.take(n)
+    elif t in (IMAGE, TEXT, NTEXT):
+        n = r.u32()
+        raw = None if n == 0xFFFFFFFF else r.take(n)
     else:
         n = r.u8()
         raw = None if n == 0 else r.take(n)
     if raw is None:
         return None
-    if t in (NVARCHAR, NCHAR):
+    if t in (NVARCHAR, NCHAR, NTEXT):
         return raw.decode('utf-16-le')
-    if t in (BIGVARCHR, BIGCHAR):
+    if t in (BIGVARCHR, BIGCHAR, TEXT):
         return raw.decode('cp1252')
-    if t in (BIGVARBIN, BIGBINARY):
+    if t in (BIGVARBIN, BIGBINARY, IMAGE):
         return bytes(raw)
     if t == INTN:
         return int.from_bytes(raw, 'little', signed=len(raw) > 1)

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using SolviTec.DataFactories;
+using SolviTec.Popis;
+using Xunit;
+
+namespace SolviTec.Tests
+{
+    /// <summary>
+    /// Stocktake change polling through PopisChangePoller.
+    /// </summary>
+    public class PollerTests
+    {
+        private static PopisChangeArgs Next(BlockingCollection<PopisChangeArgs> seen)
+        {
+            PopisChangeArgs args;
+            Assert.True(seen.TryTake(out args, TimeSpan.FromSeconds(10)), "no change reported");
+            return args;
+        }
+
+        [Fact]
+        public void PollerReportsEachChangedKindWithItsIds()
+        {
+            var seen = new BlockingCollection<PopisChangeArgs>();
+            using (var poller = new PopisChangePoller(true, true, true, true, 100))
+            {
+                poller.gotChanges += (s, e) => seen.Add(e);
+                poller.startPolling();
+
+                var pop = new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now };
+                TestDb.Add(pop);
+                var args = Next(seen);
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.popisi, args.changeFlags);
+                Assert.Equal(new[] { pop.popID }, args.popIDs);
+
+                var stn = TestDb.NewStation();
+                args = Next(seen);
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.stanice, args.changeFlags);
+                Assert.Equal(new[] { (int)stn.stnID }, args.stnIDs);
+
+                TestDb.Add(new PopisiStanice { popID = pop.popID, stnID = stn.stnID, dodeljen = DateTime.Now });
+                args = Next(seen);
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.popisistanice, args.changeFlags);
+                Assert.Equal(new short?[] { stn.stnID }, args.popstIDs.Select(i => i.stnID));
+
+                var line = new PopisiLinijeZadaci { popID = pop.popID, artID = 101, adrpolice = "A-01-01" };
+                TestDb.Add(line);
+                args = Next(seen);
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.popisilinije, args.changeFlags);
+                Assert.Equal(new[] { line.popaID }, args.popaIDs);
+                int lines = args.PLlinecount.Value;
+
+                using (var m = ModelFactory.getSELVAROModel())
+                {
+                    m.PopisiLinijeZadaci.Remove(m.PopisiLinijeZadaci.Find(line.popaID));
+                    m.SaveChanges();
+                }
+                args = Next(seen);
+                Assert.Equal(PopisChangePoller.CHANGED_ENTITY.popisilinije, args.changeFlags);
+                Assert.Null(args.popaIDs);
+                Assert.Equal(lines - 1, args.PLlinecount);
+            }
+        }
+
+        [Fact]
+        public void UnprocessedChangesAreReportedAgainUntilDisposed()
+        {
+            var seen = new BlockingCollection<PopisChangeArgs>();
+            var poller = new PopisChangePoller(true, false, false, false, 100);
+            bool keep = false;
+            poller.gotChanges += (s, e) => { e.ChangesProcessed = keep; seen.Add(e); };
+            poller.startPolling();
+
+            var pop = new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now };
+            TestDb.Add(pop);
+            Assert.Equal(new[] { pop.popID }, Next(seen).popIDs);
+            keep = true;
+            Assert.Equal(new[] { pop.popID }, Next(seen).popIDs);
+
+            poller.Dispose();
+            PopisChangeArgs late;
+            seen.TryTake(out late, 300);
+            TestDb.Add(new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now });
+            Assert.False(seen.TryTake(out late, 500));
+        }
+    }
+}
