@@ -9,6 +9,7 @@ namespace SolviTec
     /// </summary>
     public abstract class DataChangePoller : IDisposable
     {
+        private readonly object sync = new object();
         private Timer timer;
         private bool disposed = false;
         public int Interval { get; set; }
@@ -33,7 +34,7 @@ namespace SolviTec
             catch (Exception)
             {
             }
-            lock (this)
+            lock (sync)
             {
                 if (!disposed) timer.Change(Interval, Timeout.Infinite);
             }
@@ -46,7 +47,7 @@ namespace SolviTec
 
         public virtual void Dispose()
         {
-            lock (this)
+            lock (sync)
             {
                 disposed = true;
                 timer?.Dispose();

@@ -274,8 +274,6 @@ TYPES = {'bit': 'boolean', 'nvarchar': 'text', 'varchar': 'text', 'nchar': 'text
          'uniqueidentifier': 'uuid', 'varbinary': 'bytea', 'binary': 'bytea', 'rowversion': 'bytea',
          'timestamp': 'bytea', 'float': 'float8', 'real': 'float4', 'money': 'numeric(19,4)'}
 STARTS = {'SELECT', 'INSERT', 'UPDATE', 'DELETE'}
-TODAY = re.compile(r"convert\s*\(\s*datetime2\s*,\s*convert\s*\(\s*varchar\s*\(\s*255\s*\)\s*,\s*SysDateTime\s*\(\s*\)\s*,"
-                   r"\s*102\s*\)\s*,\s*102\s*\)", re.I)
 # SqlConnection.GetSchema asks whether master..sysdatabases exists; here it does (sys.sysdatabases).
 IF_OBJECT = re.compile(r"\s*IF OBJECT_ID\s*\('[^']*'\)\s*IS NULL\s+EXEC sp_executesql N'(?:[^']|'')*'.*?\sELSE\s+"
                        r"EXEC sp_executesql N'((?:[^']|'')*)'", re.I | re.S)
@@ -367,12 +365,6 @@ def rewrite(toks, names):
             out.append(SERVERPROPERTY.get(toks[i + 2][1].strip("N'").lower(), 'NULL'))
             i = end + 1
             continue
-        elif up == 'SCOPE_IDENTITY':
-            out.append('lastval')
-        elif up == 'SYSDATETIME' or up == 'GETDATE':
-            out.append('localtimestamp')
-            i += 3
-            continue
         elif up and up.lower() in TYPES and out and out[-1].upper() == 'AS':
             out.append(TYPES[up.lower()])
             if i + 1 < len(toks) and toks[i + 1][1] == '(' and TYPES[up.lower()] in ('text', 'bytea', 'timestamp'):
@@ -396,7 +388,6 @@ def rewrite(toks, names):
 
 def translate(sql):
     """T-SQL batch -> list of (verb, PostgreSQL statement, parameter names)."""
-    sql = TODAY.sub("date_trunc('day', localtimestamp)", sql)
     m = IF_OBJECT.match(sql)
     if m:
         sql = m.group(1).replace("''", "'")
@@ -412,10 +403,10 @@ def translate(sql):
                     and t[1] != '.']
             names = set()
             prev = result[-1]
-            result[-1] = (prev[0], prev[1] + ' RETURNING ' + rewrite(cols, names), prev[2], True)
+            result[-1] = (prev[0], prev[1] + ' RETURNING ' + rewrite(cols, names), prev[2])
             continue
         names = set()
-        result.append((verb, rewrite(st, names), names, verb == 'SELECT'))
+        result.append((verb, rewrite(st, names), names))
     return result
 
 
@@ -508,8 +499,15 @@ class Session(socketserver.BaseRequestHandler):
                     self.transaction(data)
                 elif ptype == PT_ATTENTION:
                     self.done(TK_DONE, DONE_ATTN)
+            except OSError:
+                break
+            except Exception as e:  # a request this stand-in can't read still gets an answer
+                self.out = []
+                self.error('%s: %s' % (type(e).__name__, e))
+                self.done(TK_DONE, DONE_ERROR)
+            try:
                 self.send()
-            except (ConnectionError, BrokenPipeError):
+            except OSError:
                 break
         if self.pg is not None:
             self.pg.close()
@@ -524,8 +522,6 @@ class Session(socketserver.BaseRequestHandler):
         self.out.append(head + b'\xff' + body)
 
     def login(self, data):
-        r = Reader(data)
-
         def field(pos):
             off, n = struct.unpack('<HH', data[pos:pos + 4])
             return data[off:off + n * 2]
@@ -573,7 +569,7 @@ class Session(socketserver.BaseRequestHandler):
         """Runs translated statements; returns False after an error."""
         cur = self.pg.cursor()
         try:
-            for n, (verb, sql, names, returns) in enumerate(statements):
+            for n, (verb, sql, names) in enumerate(statements):
                 cur.execute(sql, {k: params.get(k) for k in names})
                 more = DONE_MORE if n + 1 < len(statements) or last_more else 0
                 if cur.description is not None:
@@ -632,7 +628,7 @@ class Session(socketserver.BaseRequestHandler):
         """Calls the PostgreSQL function of a procedure; sends its result sets, returns its OUT values."""
         parts = [p.strip('[]"') for p in name.split('.')]
         cur = self.pg.cursor()
-        cur.execute("""SELECT p.oid::regprocedure::text, p.proargnames, p.proargmodes, p.proretset, p.prorettype::regtype::text,
+        cur.execute("""SELECT p.proargnames, p.proargmodes, p.proretset, p.prorettype::regtype::text,
                          array(SELECT format_type(t, NULL) FROM unnest(coalesce(p.proallargtypes, p.proargtypes::oid[])) t),
                          p.oid::regproc::text
                        FROM pg_proc p JOIN pg_namespace s ON s.oid = p.pronamespace
@@ -641,7 +637,7 @@ class Session(socketserver.BaseRequestHandler):
         found = cur.fetchone()
         if found is None:
             raise SqlError("Could not find stored procedure '%s'." % name)
-        _, argnames, modes, retset, rettype, types, fname = found
+        argnames, modes, retset, rettype, types, fname = found
         argnames, modes = argnames or [], modes or ['i'] * len(types)
         given = {p['name'].lower(): p for p in params}
         args, values = [], {}

@@ -22,6 +22,22 @@ namespace SolviTec.Tests
         }
 
         [Fact]
+        public void ModelDoesNotOpenWithAWrongPassword()
+        {
+            string pass = Preferences.dBpass;
+            Preferences.dBpass = "pogresna";
+            try
+            {
+                var ex = Assert.Throws<Exception>(() => ModelFactory.getSELVAROModel());
+                Assert.Equal("Nije moguće otvoriti vezu sa bazom podataka na serveru.", ex.Message);
+            }
+            finally
+            {
+                Preferences.dBpass = pass;
+            }
+        }
+
+        [Fact]
         public void FailedConnectionIsHandedBackAndMissingValuesAreNotTried()
         {
             using (var maint = new DataBaseMaint())

@@ -169,6 +169,16 @@ namespace SolviTec.Tests
         }
 
         [Fact]
+        public void ChangeNoticesCountAsProcessedUnlessAHandlerSaysOtherwise()
+        {
+            var zadaci = new ZadaciChangeArgs { changeFlags = ZadaciChangePoller.CHANGED_ENTITY.porudzbine | ZadaciChangePoller.CHANGED_ENTITY.ostaci };
+            Assert.True(zadaci.ChangesProcessed);
+            zadaci.ChangesProcessed = false;
+            Assert.False(zadaci.ChangesProcessed);
+            Assert.True(new PopisChangeArgs().ChangesProcessed);
+        }
+
+        [Fact]
         public void StationSummaryShowsItsNameOrAPlaceholder()
         {
             Assert.Equal("Prijem 1", new StaniceAgregat { nazivStanice = "Prijem 1" }.ToString());
