@@ -142,38 +142,21 @@ BEGIN
   IF $4 THEN SELECT coalesce(max("version"), zero), count(*) INTO "vStanice", "lcStanice" FROM "Stanice"; END IF;
 END $$;
 
-CREATE FUNCTION "SELVARO_P_S_GetChanged_Popisi"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE ids refcursor; cnt refcursor;
+-- The change procedures: first the ids of the rows whose version is above the threshold, then the
+-- table's row count.
+CREATE FUNCTION changed_rows(tbl text, ids text, vthreshold bytea) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
+DECLARE changed refcursor; cnt refcursor;
 BEGIN
-  OPEN ids FOR SELECT "popID" FROM "Popisi" WHERE "version" > $1 ORDER BY "popID";
-  RETURN NEXT ids;
-  OPEN cnt FOR SELECT count(*)::int FROM "Popisi";
+  OPEN changed FOR EXECUTE format('SELECT %s FROM %I WHERE "version" > $1 ORDER BY %s', ids, tbl, ids) USING vthreshold;
+  RETURN NEXT changed;
+  OPEN cnt FOR EXECUTE format('SELECT count(*)::int FROM %I', tbl);
   RETURN NEXT cnt;
 END $$;
-
-CREATE FUNCTION "SELVARO_P_S_GetChanged_PopisiStanice"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE ids refcursor; cnt refcursor;
-BEGIN
-  OPEN ids FOR SELECT "popID", "stnID" FROM "PopisiStanice" WHERE "version" > $1 ORDER BY "popID", "stnID";
-  RETURN NEXT ids;
-  OPEN cnt FOR SELECT count(*)::int FROM "PopisiStanice";
-  RETURN NEXT cnt;
-END $$;
-
-CREATE FUNCTION "SELVARO_P_S_GetChanged_PopisiLinijeZadaci"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE ids refcursor; cnt refcursor;
-BEGIN
-  OPEN ids FOR SELECT "popaID" FROM "PopisiLinijeZadaci" WHERE "version" > $1 ORDER BY "popaID";
-  RETURN NEXT ids;
-  OPEN cnt FOR SELECT count(*)::int FROM "PopisiLinijeZadaci";
-  RETURN NEXT cnt;
-END $$;
-
-CREATE FUNCTION "SELVARO_P_S_GetChanged_Stanice"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE ids refcursor; cnt refcursor;
-BEGIN
-  OPEN ids FOR SELECT "stnID"::int FROM "Stanice" WHERE "version" > $1 ORDER BY "stnID";
-  RETURN NEXT ids;
-  OPEN cnt FOR SELECT count(*)::int FROM "Stanice";
-  RETURN NEXT cnt;
-END $$;
+CREATE FUNCTION "SELVARO_P_S_GetChanged_Popisi"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE sql AS
+  $$ SELECT changed_rows('Popisi', '"popID"', $1) $$;
+CREATE FUNCTION "SELVARO_P_S_GetChanged_PopisiStanice"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE sql AS
+  $$ SELECT changed_rows('PopisiStanice', '"popID", "stnID"', $1) $$;
+CREATE FUNCTION "SELVARO_P_S_GetChanged_PopisiLinijeZadaci"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE sql AS
+  $$ SELECT changed_rows('PopisiLinijeZadaci', '"popaID"', $1) $$;
+CREATE FUNCTION "SELVARO_P_S_GetChanged_Stanice"("vthreshold" bytea) RETURNS SETOF refcursor LANGUAGE sql AS
+  $$ SELECT changed_rows('Stanice', '"stnID"::int', $1) $$;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
 using SolviTec.DataFactories;
 using SolviTec.Popis;
 using Xunit;
@@ -16,6 +17,9 @@ namespace SolviTec.Tests
         {
             PopisChangeArgs args;
             Assert.True(seen.TryTake(out args, TimeSpan.FromSeconds(10)), "no change reported");
+            // The poller reads its new thresholds after the handler returns; a change made before
+            // that would be taken in unreported.
+            Thread.Sleep(300);
             return args;
         }
 
