@@ -72,20 +72,18 @@ namespace SolviTec.Tests
         {
             var seen = new BlockingCollection<PopisChangeArgs>();
             var poller = new PopisChangePoller(true, false, false, false, 100);
-            bool keep = false;
-            poller.gotChanges += (s, e) => { e.ChangesProcessed = keep; seen.Add(e); };
+            int rounds = 0;
+            poller.gotChanges += (s, e) => { e.ChangesProcessed = rounds++ > 0; seen.Add(e); };
             poller.startPolling();
 
             var pop = new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now };
             TestDb.Add(pop);
             Assert.Equal(new[] { pop.popID }, Next(seen).popIDs);
-            keep = true;
             Assert.Equal(new[] { pop.popID }, Next(seen).popIDs);
 
             poller.Dispose();
-            PopisChangeArgs late;
-            seen.TryTake(out late, 300);
             TestDb.Add(new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now });
+            PopisChangeArgs late;
             Assert.False(seen.TryTake(out late, 500));
         }
     }
