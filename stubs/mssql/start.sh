@@ -24,7 +24,7 @@ as_pg() { su postgres -s /bin/bash -c "$*"; }
 
 mkdir -p "$dir" && chown postgres "$dir"
 if [ ! -d "$dir/data" ]; then
-  as_pg "$pgbin/initdb -D '$dir/data' --auth-local=trust --auth-host=scram-sha-256 -U postgres" >/dev/null
+  as_pg "$pgbin/initdb -D '$dir/data' -E UTF8 --locale=C --auth-local=trust --auth-host=scram-sha-256 -U postgres" >/dev/null
 fi
 if ! as_pg "$pgbin/pg_ctl -D '$dir/data' status" >/dev/null 2>&1; then
   as_pg "$pgbin/pg_ctl -D '$dir/data' -w -l '$dir/postgres.log' -o \"-p $pgport -k '$dir' -c listen_addresses=127.0.0.1\" start" >/dev/null
