@@ -20,8 +20,9 @@ namespace SolviTec
         public void LoadKorisnici()
         {
             Lista.Clear();
-            // Each load opens a new context, so later saves and lookups only track users from the
-            // latest load.
+            // Each load disposes the old context and opens a new one, so later saves and lookups
+            // only track users from the latest load.
+            entity?.Dispose();
             entity = ModelFactory.getSELVAROModel();
             List<Korisnici> lista = entity.Korisnici.OrderBy(i => i.login).ToList();
             if (lista.Any())

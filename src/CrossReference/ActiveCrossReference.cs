@@ -244,6 +244,7 @@ namespace SolviTec.CrossReference
 					barkodovi.Clear();
 					barkodovi = null;
 				}
+				aer.Dispose();
 			}
 		}
 	}

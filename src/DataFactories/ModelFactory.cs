@@ -18,6 +18,7 @@ namespace SolviTec.DataFactories
 			}
 			catch (Exception ex)
 			{
+				model?.Dispose();
 				throw new Exception("Nije moguće otvoriti vezu sa bazom podataka na serveru.", ex);
 			}
 			return model;

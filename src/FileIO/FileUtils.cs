@@ -56,7 +56,7 @@ namespace SolviTec.FileIO
                 {
                     bare = filename;
                 }
-            bare = string.Format(path + BasicUtils.FileSystemUtils.cleanupFileName(bare) + " "+ AAA.AppCredentials.stationID +" {0:yyyyMMdd HHmmss}", date);
+            bare = path + BasicUtils.FileSystemUtils.cleanupFileName(bare) + " "+ AAA.AppCredentials.stationID + string.Format(" {0:yyyyMMdd HHmmss}", date);
 
                 xf = bare + ext;
 

@@ -84,7 +84,7 @@ namespace SolviTec.LogStateReports
                         }
                         else if (podatak.dps_version == null)
                         {
-                            pd.stnACTlogID = null;
+                            pd.stkLogID = null;
                             pd.Korisnik = null;
                             pd.UID = null;
                             pd.DpsV = null;
@@ -247,8 +247,9 @@ namespace SolviTec.LogStateReports
                         pd.PoslednjaPromenaLinija = resp.maxvr;
                         pd.PrvaPromenaLinija = resp.minvr;
                         // Percentage of requested quantity already separated. For example, 30
-                        // separated of 120 requested gives 30 / 120 * 100 = 25.
-                        pd.Preostalo = (decimal?)resp.odvojeno / (decimal?)resp.trazeno * minpvraca;
+                        // separated of 120 requested gives 30 / 120 * 100 = 25. Nothing requested
+                        // shows as 0.
+                        pd.Preostalo = resp.trazeno != 0 ? (decimal?)resp.odvojeno / (decimal?)resp.trazeno * minpvraca : 0;
                         pd.LinijeV = resp.verzija;
                         pd.LinijeCount = resp.broj;
                         ret = true;
@@ -386,8 +387,9 @@ namespace SolviTec.LogStateReports
 
             foreach (var z in toCalc)
             {
-                // The return value reflects only the last station processed.
-                ret = processLineChanges(z, model);
+                // The |= keeps going through every station and returns true if any update
+                // succeeded.
+                ret |= processLineChanges(z, model);
             }
 
             toCalc.Clear();

@@ -297,8 +297,8 @@ namespace SolviTec.LogStateReports
                             pd.PoslednjaPromenaLinija = dataOdv.maxvr;
                             pd.PrvaPromenaLinija = dataOdv.minvr;
                             // The ratio of picked to requested, scaled to a percentage: 30 picked
-                            // of 120 requested gives 25.
-                            pd.Preostalo = dataOdv.pikirano / dataOdv.trazeno * aam;
+                            // of 120 requested gives 25. Nothing requested shows as 0.
+                            pd.Preostalo = dataOdv.trazeno != 0 ? dataOdv.pikirano / dataOdv.trazeno * aam : 0;
                             pd.LinijeV = dataOdv.verzija != null && dataOdv.verzija.Length > 0 ? dataOdv.verzija : null;
                             pd.LinijeCount = dataOdv.broj;
                             Ok = true;

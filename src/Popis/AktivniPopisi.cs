@@ -63,10 +63,11 @@ namespace SolviTec.Popis
                 // previously cached entities.
                 cleanupData();
 
-                // Only counts with stID below 5 are listed. The query is deferred and runs in the
-                // foreach, so database errors are raised inside this try and wrapped.
+                // Only counts with stID below 4 are listed, as syncPopise keeps them. The query is
+                // deferred and runs in the foreach, so database errors are raised inside this try
+                // and wrapped.
                 var lista = from pr in model.Popisi
-                            where pr.stID < 5
+                            where pr.stID < 4
                             select new PopisiAgregat
                             {
                                 popis = pr,
@@ -94,10 +95,7 @@ namespace SolviTec.Popis
             PopisiAgregat retVal = null;
             try
             {
-                // Also replaces the context, so a caller looping over several IDs queries a fresh
-                // context on each later step.
-                cleanupData();
-
+                // Runs in the current context, so the counts already listed stay tracked by it.
                 var lista = from pr in model.Popisi
                             where pr.popID == popID
                             select new PopisiAgregat
@@ -300,9 +298,9 @@ namespace SolviTec.Popis
                                 continue;
                             }
 
-                            // A changed count not yet in the list is loaded with its line
-                            // aggregates and appended.
-                            if (zp == null)
+                            // A changed count not yet in the list and below stID 4 is loaded with
+                            // its line aggregates and appended.
+                            if (zp == null && p.stID < 4)
                             {
                                 zp = pribaviPopis(popID);
                                 if (zp != null) listaPopisa.Add(zp);

@@ -255,6 +255,12 @@ namespace SolviTec.Popis
             int pscountchange = 0;
             int plcountchange = 0;
             int stcountchange = 0;
+            // The change procedures get the thresholds of the last processed round; the new ones
+            // are read before them, so a row changed while subscribers work stays above the new
+            // thresholds. A round that is not processed, or fails, puts the old ones back.
+            byte[][] prag = { Pversion, PSversion, PLversion, STversion };
+            int?[] prlc = { Plinecount, PSlinecount, PLlinecount, STlinecount };
+            bool obradjeno = false;
 
             // The base runs first so its cycle counter has advanced before reloadKonfak checks it.
             base.runPolls();
@@ -263,38 +269,41 @@ namespace SolviTec.Popis
                 //provera izmena
                 if (pollPopisi || pollPopisiStanice || pollLinijePopisa || pollStanice)
                 {
+                    updateMaxVersions();
                     reloadKonfak();
                     // This connection is never opened; each query opens its own.
                     using (SqlConnection conn = konfak.createConnection())
                     {
                         if (pollPopisi)
                         {
-                            popIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_Popisi", Pversion, out pcountchange);
-                            // Changed if any IDs exist or the count differs; with Plinecount still
-                            // null, the comparison is always unequal.
-                            if (popIDs != null || pcountchange != Plinecount) changeFlags |= CHANGED_ENTITY.popisi;
+                            popIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_Popisi", prag[0], out pcountchange);
+                            // Changed if any IDs exist or the count differs; with no stored count
+                            // yet, the comparison is always unequal.
+                            if (popIDs != null || pcountchange != prlc[0]) changeFlags |= CHANGED_ENTITY.popisi;
                         }
                         if (pollPopisiStanice)
                         {
-                            popstIDs =ucitajIDoveIzmenjPS(PSversion, out pscountchange);
-                            if (popstIDs != null || pscountchange != PSlinecount) changeFlags |= CHANGED_ENTITY.popisistanice;
+                            popstIDs =ucitajIDoveIzmenjPS(prag[1], out pscountchange);
+                            if (popstIDs != null || pscountchange != prlc[1]) changeFlags |= CHANGED_ENTITY.popisistanice;
                         }
                         if (pollLinijePopisa)
                         {
-                            popaIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PopisiLinijeZadaci", PLversion, out plcountchange);
-                            if (popaIDs != null || plcountchange != PLlinecount) changeFlags |= CHANGED_ENTITY.popisilinije;
+                            popaIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_PopisiLinijeZadaci", prag[2], out plcountchange);
+                            if (popaIDs != null || plcountchange != prlc[2]) changeFlags |= CHANGED_ENTITY.popisilinije;
                         }
                         if (pollStanice)
                         {
-                            stnIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_Stanice", STversion, out stcountchange);
-                            if (stnIDs != null || stcountchange != STlinecount) changeFlags |= CHANGED_ENTITY.stanice;
+                            stnIDs = ucitajIDoveIzmenjenih("SELVARO_P_S_GetChanged_Stanice", prag[3], out stcountchange);
+                            if (stnIDs != null || stcountchange != prlc[3]) changeFlags |= CHANGED_ENTITY.stanice;
                         }
                     }
                     // A cast to byte is used because flags combine; any set bit means at least one
                     // kind changed.
                     if (((byte)(changeFlags)) > 0)
                     {
-                        OnGotChanges(new PopisChangeArgs() { changeFlags = changeFlags, popIDs = popIDs, popaIDs = popaIDs, stnIDs = stnIDs,popstIDs=popstIDs, Plinecount = pcountchange, PLlinecount = plcountchange, PSlinecount = pscountchange, STlinecount = stcountchange });
+                        PopisChangeArgs eargs = new PopisChangeArgs() { changeFlags = changeFlags, popIDs = popIDs, popaIDs = popaIDs, stnIDs = stnIDs,popstIDs=popstIDs, Plinecount = pcountchange, PLlinecount = plcountchange, PSlinecount = pscountchange, STlinecount = stcountchange };
+                        OnGotChanges(eargs);
+                        obradjeno = eargs.ChangesProcessed;
                     }
                 }
             }
@@ -305,21 +314,30 @@ namespace SolviTec.Popis
                 // no partial result remains.
                 throw e;
             }
+            finally
+            {
+                if (!obradjeno)
+                {
+                    Pversion = prag[0]; PSversion = prag[1]; PLversion = prag[2]; STversion = prag[3];
+                    Plinecount = prlc[0]; PSlinecount = prlc[1]; PLlinecount = prlc[2]; STlinecount = prlc[3];
+                }
+            }
         }
         /// <summary>
         /// Thresholds advance only after subscribers report the changes processed; with no
-        /// subscriber they advance at once, so those changes are dropped.
+        /// subscriber ChangesProcessed stays true and they advance at once, so those changes are
+        /// dropped.
         /// </summary>
         private void OnGotChanges(PopisChangeArgs eargs)
         {
             EventHandler<PopisChangeArgs> hp = gotChanges;
             if (hp != null) 
-            { hp(this, eargs); if(eargs.ChangesProcessed)updateMaxVersions(); }
-            else updateMaxVersions();
+            { hp(this, eargs); }
         }
         public override void Dispose()
         {
             base.Dispose();
+            konfak?.Dispose();
         }
     }
 }

@@ -217,12 +217,13 @@ namespace SolviTec.Prijem
                             try
                             {
                                 // A zero delta must not create a pallet removal row. Any error
-                                // stops the method before SaveChanges, and the line change stays
-                                // unsaved in the context.
+                                // stops the method before SaveChanges, and the line is read again
+                                // so a later save does not store the refused change.
                                 if(kolicina != 0)  UpdatePaleta(prk);
                             }
                             catch (Exception pex)
                             {
+                                model.Entry(prk.prijemRed).Reload();
                                 rez = new Rezultat(statusiRezultata.PaletaGreska, ExceptionProcessing.ExtractMessage(pex), null);
                                 return rez;
                             }
@@ -244,6 +245,9 @@ namespace SolviTec.Prijem
                             // if the pallet removal row or another tracked change conflicts at the
                             // same time.
                             concEx.Entries.Single().Reload();
+                            // The pallet removal row of the failed pass is dropped, so a retry
+                            // books the delta on the pallet once.
+                            foreach (var ps in model.ChangeTracker.Entries<PaleteSkidanja>().Where(i => i.State == EntityState.Added).ToList()) ps.State = EntityState.Detached;
                             if (retryCounter-- > 0)
                             {
                                 // It retries only while the stored value is unchanged. Once
@@ -409,6 +413,9 @@ namespace SolviTec.Prijem
                                                     }
                                                     catch (Exception pex)
                                                     {
+                                                        // The line is read again so a later save does
+                                                        // not store the refused change.
+                                                        model.Entry(res.prijemRed).Reload();
                                                         rez = new Rezultat(statusiRezultata.PaletaGreska, ExceptionProcessing.ExtractMessage(pex), res);
                                                         // Returning here also skips the remaining lines. The
                                                         // finally block still releases the lock.
@@ -425,8 +432,11 @@ namespace SolviTec.Prijem
                                             {
                                                 // The status set here is what is returned once the
                                                 // retries run out.
-                                                rez = new Rezultat(statusiRezultata.idPrijemaNijeDostavljen, "Podaci su menjani u međuvremenu.", res);
+                                                rez = new Rezultat(statusiRezultata.kolicinaGreska, "Podaci su menjani u međuvremenu.", res);
                                                 concEx.Entries.Single().Reload();
+                                                // The pallet removal row of the failed pass is
+                                                // dropped, so a retry books the scan once.
+                                                foreach (var ps in model.ChangeTracker.Entries<PaleteSkidanja>().Where(i => i.State == EntityState.Added).ToList()) ps.State = EntityState.Detached;
                                                 if (retryCounter-- > 0)
                                                     retry = true;
                                             }
@@ -720,7 +730,7 @@ namespace SolviTec.Prijem
                                 prijemi.Add(pri.prID, pri);
                             }
 
-                            retVal.Add(pri.brojPrijema);
+                            if (!retVal.Contains(pri.brojPrijema)) retVal.Add(pri.brojPrijema);
 
                             try
                             {
@@ -809,7 +819,8 @@ namespace SolviTec.Prijem
             var query = q.GroupBy(i => i.dod.artID, i => i.dodr, (artID, g) => new
             {
                 artID = artID,
-                lista = g.Select(i => new DirektnoOdvajanjeModel
+                // An allocation with no goods rows comes from the left join as null and is skipped.
+                lista = g.Where(i => i != null).Select(i => new DirektnoOdvajanjeModel
                 {
                     artID = i.doArtID,
                     doID = i.doID,
@@ -864,19 +875,19 @@ namespace SolviTec.Prijem
             }
         }
         /// <summary>
-        /// Starts only one sync loop at a time. The continuation clears the fields, which lets the
-        /// loop be started again.
+        /// Starts only one sync loop at a time. The continuation clears the fields when the loop
+        /// ends, which lets the loop be started again.
         /// </summary>
         public void StartOdvajanjeSync()
         {
             if (OdvSyncTask == null)
             {
                 OdvCTS = new CancellationTokenSource();
-                // The Task wraps an async lambda, so it finishes at the first await, not when the
-                // loop ends. The continuation can therefore clear the fields while the loop is
-                // still running.
-                OdvSyncTask = new Task(async () => await RunOdvajanjeSync(OdvCTS.Token), OdvCTS.Token);
-                OdvSyncTask.ContinueWith((state) => { OdvCTS = null; OdvSyncTask = null; });
+                // The outer task returns the loop's task; the continuation is put on the
+                // unwrapped one, so it runs only when the loop itself ends.
+                Task<Task> odvSync = new Task<Task>(() => RunOdvajanjeSync(OdvCTS.Token), OdvCTS.Token);
+                OdvSyncTask = odvSync;
+                odvSync.Unwrap().ContinueWith((state) => { OdvCTS = null; OdvSyncTask = null; });
                 OdvSyncTask.Start();
             }
         }
@@ -931,10 +942,9 @@ namespace SolviTec.Prijem
                             if (odvajanja.ContainsKey(h.dod.artID))
                             {
                                 var lst = odvajanja[h.dod.artID];
-                                foreach (var dod in lst)
+                                foreach (var dod in lst.Where(i => i.doID == h.dod.doID))
                                 {
-                                    // Every entry in the article's list receives the same total,
-                                    // whatever its doID.
+                                    // Only the entry of this allocation receives its total.
                                     dod.odvKolicina = h.dodr.kolicina;
                                     dod.odvVreme = h.dodr.maxT;
                                 }
@@ -972,12 +982,14 @@ namespace SolviTec.Prijem
             {
                 if (prijemi != null)
                 {
+                    // Undone once, before the first pass, so a retried pass keeps the statuses
+                    // set below.
+                    cancelChanges();
                     do
                     {
                         retry = false;
-                        cancelChanges();
                         // Entries are removed during the loop, so a retried pass finds nothing
-                        // left to suspend.
+                        // left to suspend; the catch below suspends the reloaded receipts again.
                         while (prijemi.Values.Count > 0)
                         {
                             int key = prijemi.Keys.FirstOrDefault();
@@ -1000,6 +1012,7 @@ namespace SolviTec.Prijem
                             foreach (var entry in concEx.Entries)
                             {
                                 entry.Reload();
+                                if (entry.Entity is PrijemiSignalling ps && ps.stID == 2) ps.stID = 3;
                             }
                             if (retryCounter-- > 0)
                                 retry = true;
@@ -1062,8 +1075,8 @@ namespace SolviTec.Prijem
             {
                 try
                 {
-                    if (model.Entry(model.PrijemiSignalling).State == EntityState.Modified)
-                        model.Entry(model.PrijemiSignalling).Reload();
+                    foreach (var e in model.ChangeTracker.Entries<PrijemiSignalling>().Where(i => i.State == EntityState.Modified).ToList())
+                        e.Reload();
                 }
                 catch (Exception ex)
                 {
@@ -1071,8 +1084,8 @@ namespace SolviTec.Prijem
                 }
                 try
                 {
-                    if (model.Entry(model.PrijemiRazmena).State == EntityState.Modified)
-                        model.Entry(model.PrijemiRazmena).Reload();
+                    foreach (var e in model.ChangeTracker.Entries<PrijemiRazmena>().Where(i => i.State == EntityState.Modified).ToList())
+                        e.Reload();
                 }
                 catch (Exception ex)
                 {

@@ -51,13 +51,16 @@ namespace SolviTec.Utils
                         if (appsub != null)
                         {
                             value = appsub.GetValue(key);
+                            appsub.Close();
                         }
                     }
                     else
                     {
                         value = sub.GetValue(key);
                     }
+                    sub.Close();
                 }
+                localmach.Close();
             }
             catch (System.Security.SecurityException e)
             {
@@ -100,13 +103,16 @@ namespace SolviTec.Utils
                         if (appsub != null)
                         {
                             appsub.SetValue(key, value);
+                            appsub.Close();
                         }
                     }
                     else
                     {
                         sub.SetValue(key, value);
                     }
+                    sub.Close();
                 }
+                localmach.Close();
             }
             catch (System.Security.SecurityException e)
             {

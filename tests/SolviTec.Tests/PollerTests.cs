@@ -13,13 +13,21 @@ namespace SolviTec.Tests
     /// </summary>
     public class PollerTests
     {
-        private static PopisChangeArgs Next(BlockingCollection<PopisChangeArgs> seen)
+        private static PopisChangeArgs Take(BlockingCollection<PopisChangeArgs> seen)
         {
             PopisChangeArgs args;
             Assert.True(seen.TryTake(out args, TimeSpan.FromSeconds(10)), "no change reported");
-            // The poller reads its new thresholds after the handler returns; a change made before
-            // that would be taken in unreported.
-            Thread.Sleep(300);
+            return args;
+        }
+
+        private static PopisChangeArgs Next(BlockingCollection<PopisChangeArgs> seen)
+        {
+            var args = Take(seen);
+            // A change made while a round ran is reported by the next round too; that repeat is
+            // dropped before the test makes its next change.
+            Thread.Sleep(500);
+            PopisChangeArgs repeat;
+            while (seen.TryTake(out repeat)) { }
             return args;
         }
 
@@ -78,13 +86,34 @@ namespace SolviTec.Tests
 
             var pop = new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now };
             TestDb.Add(pop);
-            Assert.Equal(new[] { pop.popID }, Next(seen).popIDs);
-            Assert.Equal(new[] { pop.popID }, Next(seen).popIDs);
+            Assert.Equal(new[] { pop.popID }, Take(seen).popIDs);
+            Assert.Equal(new[] { pop.popID }, Take(seen).popIDs);
 
             poller.Dispose();
             TestDb.Add(new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now });
             PopisChangeArgs late;
             Assert.False(seen.TryTake(out late, 500));
+        }
+
+        [Fact]
+        public void ChangesMadeWhileSubscribersWorkAreReportedInTheNextRound()
+        {
+            var seen = new BlockingCollection<PopisChangeArgs>();
+            Popisi during = null;
+            using (var poller = new PopisChangePoller(true, false, false, false, 100))
+            {
+                poller.gotChanges += (s, e) =>
+                {
+                    seen.Add(e);
+                    if (during == null) TestDb.Add(during = new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now });
+                };
+                poller.startPolling();
+
+                var pop = new Popisi { naziv = "P", lokacija = "L", stID = 1, tzapoceto = DateTime.Now };
+                TestDb.Add(pop);
+                Assert.Contains(pop.popID, Take(seen).popIDs);
+                while (!Take(seen).popIDs.Contains(during.popID)) { }
+            }
         }
     }
 }

@@ -187,7 +187,11 @@ namespace SolviTec.Tests
                 Assert.Equal(new decimal?[] { 9, 5 }, pop.linije.OrderBy(i => i.artID).Select(i => i.kolicina));
                 Assert.Equal("nepoznata", pop.linije.Single(i => i.popaID == newLine.popaID).adrStatusString);
                 popisi.syncPopiseStanice(null, null);
-                Assert.True(pop.stanice.Single(i => i.stnID == stn.stnID).dodeljena);
+                var sta = pop.stanice.Single(i => i.stnID == stn.stnID);
+                Assert.True(sta.dodeljena);
+                // The counts listed before the sync stay tracked by the model.
+                popisi.actDeactStanicu(false, sta);
+                Assert.False(pop.stanice.Single(i => i.stnID == stn.stnID).dodeljena);
             }
         }
 
@@ -208,8 +212,11 @@ namespace SolviTec.Tests
                 popisi.syncPopise(new[] { pop.popis.popID }, int.MaxValue);
                 Assert.DoesNotContain(popisi.ListaPopisa, i => i.popis.popID == pop.popis.popID);
                 Assert.Contains(popisi.ListaPopisa, i => i.popis.popID == other.popis.popID);
+                popisi.syncPopise(new[] { pop.popis.popID }, int.MaxValue);
+                Assert.DoesNotContain(popisi.ListaPopisa, i => i.popis.popID == pop.popis.popID);
                 popisi.syncPopise(null, 0);
                 Assert.DoesNotContain(popisi.ListaPopisa, i => i.popis.popID == other.popis.popID);
+                Assert.DoesNotContain(popisi.ListaPopisa, i => i.popis.popID == pop.popis.popID);
             }
         }
     }
