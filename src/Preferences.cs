@@ -31,7 +31,7 @@ namespace SolviTec
 
         public static string stationGUID
         {
-            get { return SELVAROWreg.getStaionID(); }
+            get { return SELVAROWreg.getStationID(); }
         }
 
         public static void generateAndSaveNewGUID()

@@ -12,7 +12,7 @@ namespace SolviTec.Utils
 		/// Returns null when the key or the value is absent. Registry errors come back wrapped in
 		/// an Exception with a Serbian message.
 		/// </summary>
-		internal static string getStaionID()
+		internal static string getStationID()
 		{
             object GUID = getValueFromRegistry(_reg_guidKeyName, true);
             return (GUID != null ? GUID.ToString() : null);
@@ -26,7 +26,7 @@ namespace SolviTec.Utils
 		{
 			Guid GUID = Guid.NewGuid();
             string guidstr = GUID.ToString();
-            setVauleInRegistry(_reg_guidKeyName, guidstr, true);
+            setValueInRegistry(_reg_guidKeyName, guidstr, true);
 		}
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace SolviTec.Utils
         /// Missing keys are created on the way down. Writing under LocalMachine needs write access
         /// to the key, and a SecurityException is rethrown wrapped with the access message.
         /// </summary>
-        private static void setVauleInRegistry(string key, object value, bool globalDomain)
+        private static void setValueInRegistry(string key, object value, bool globalDomain)
         {
             // These two opens sit outside the try block, so their failures propagate without the
             // Serbian wrapping.
