@@ -63,11 +63,11 @@ namespace SolviTec.Popis
                 // previously cached entities.
                 cleanupData();
 
-                // Only counts with stID below 4 are listed, as syncPopise keeps them. The query is
+                // Only counts below sinhronizovan are listed, as syncPopise keeps them. The query is
                 // deferred and runs in the foreach, so database errors are raised inside this try
                 // and wrapped.
                 var lista = from pr in model.Popisi
-                            where pr.stID < 4
+                            where pr.stID < (sbyte)StatusiEnum.ESTATPOP.sinhronizovan
                             select new PopisiAgregat
                             {
                                 popis = pr,
@@ -290,17 +290,17 @@ namespace SolviTec.Popis
 
                             PopisiAgregat zp = listaPopisa.Where(i => i.popis.popID == popID).FirstOrDefault();
 
-                            // A count that reached stID 4 or more is dropped from the open list.
+                            // A count that reached sinhronizovan is dropped from the open list.
                             // Listed counts below that keep the values they were loaded with.
-                            if (zp != null && zp.popis.stID >= 4) //ako se radi o popisu koji u navu dostavljen i sinhronizovan removujemo iz liste
+                            if (zp != null && zp.popis.stID >= (sbyte)StatusiEnum.ESTATPOP.sinhronizovan) //ako se radi o popisu koji u navu dostavljen i sinhronizovan removujemo iz liste
                             {
                                 listaPopisa.Remove(zp);
                                 continue;
                             }
 
-                            // A changed count not yet in the list and below stID 4 is loaded with
-                            // its line aggregates and appended.
-                            if (zp == null && p.stID < 4)
+                            // A changed count not yet in the list and below sinhronizovan is loaded
+                            // with its line aggregates and appended.
+                            if (zp == null && p.stID < (sbyte)StatusiEnum.ESTATPOP.sinhronizovan)
                             {
                                 zp = pribaviPopis(popID);
                                 if (zp != null) listaPopisa.Add(zp);
