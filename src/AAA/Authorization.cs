@@ -27,7 +27,7 @@ namespace SolviTec.AAA
 					ObjectParameter stationNameParam = new ObjectParameter("nazivStanice", typeof(string));
 					ObjectParameter stnACTlogIDParam = new ObjectParameter("stnACTlogID", typeof(int));
 					Guid tmpGUID = new Guid(Preferences.stationGUID);
-					var retVal = selvaroContext.AuthStanicu(tmpGUID, sttpID, stationIDParam, computerNameParam, stationNameParam, stnACTlogIDParam);
+					selvaroContext.AuthStanicu(tmpGUID, sttpID, stationIDParam, computerNameParam, stationNameParam, stnACTlogIDParam);
 					if (stationIDParam.Value != DBNull.Value && stnACTlogIDParam.Value != DBNull.Value &&
 						 stationNameParam.Value != DBNull.Value && computerNameParam.Value != DBNull.Value)
 					{
@@ -54,7 +54,7 @@ namespace SolviTec.AAA
 				ObjectParameter logoutOKParam = new ObjectParameter("logoutOK", typeof(bool));
 				if (AppCredentials.stationID != null && AppCredentials.stnACTlogID != null)
 				{
-					var retVal = selvaroContext.DeauthStanicu(AppCredentials.stationID.Value, AppCredentials.stnACTlogID.Value, logoutOKParam);
+					selvaroContext.DeauthStanicu(AppCredentials.stationID.Value, AppCredentials.stnACTlogID.Value, logoutOKParam);
 					if (logoutOKParam.Value != DBNull.Value)
 					{
 						ret = (bool)logoutOKParam.Value;
@@ -86,7 +86,7 @@ namespace SolviTec.AAA
 				{
 					Guid stationGUID = new Guid(Preferences.stationGUID);
 					ObjectParameter stnIDParam = new ObjectParameter("stnID", typeof(short));
-					int retVal = selvaroContext.ZavediNovuStanicu(stationGUID, System.Environment.MachineName, stationName, sttpID, stnIDParam);
+					selvaroContext.ZavediNovuStanicu(stationGUID, System.Environment.MachineName, stationName, sttpID, stnIDParam);
 					ret = (stnIDParam.Value != DBNull.Value);
 				}
 				else
@@ -107,7 +107,7 @@ namespace SolviTec.AAA
 				ObjectParameter imeParam = new ObjectParameter("ime", typeof(string));
 				ObjectParameter stkLogIDParam = new ObjectParameter("stkLogID", typeof(int));
 				AppCredentials tmpCreds = new AppCredentials(User, Pass, privID);
-				var retVal = selvaroContext.AuthUser(tmpCreds.login, tmpCreds.phash, privID, stnACTlogID, uIDParam, imeParam, stkLogIDParam);
+				selvaroContext.AuthUser(tmpCreds.login, tmpCreds.phash, privID, stnACTlogID, uIDParam, imeParam, stkLogIDParam);
 				ret = (uIDParam.Value != DBNull.Value && (stkLogIDParam.Value != DBNull.Value && (int)stkLogIDParam.Value == AppCredentials.stkLogId ||
 					stkLogIDParam.Value == DBNull.Value));
 			}
@@ -126,7 +126,7 @@ namespace SolviTec.AAA
 				ObjectParameter imeParam = new ObjectParameter("ime", typeof(string));
 				ObjectParameter stkLogIDParam = new ObjectParameter("stkLogID", typeof(int));
 				AppCredentials tmpCreds = new AppCredentials(User, Pass, privID);
-				var retVal = selvaroContext.AuthUser(tmpCreds.login, tmpCreds.phash, privID, stnACTlogID, 
+				selvaroContext.AuthUser(tmpCreds.login, tmpCreds.phash, privID, stnACTlogID, 
 					uIDParam, imeParam, stkLogIDParam);
 				if ((uIDParam.Value != null && uIDParam.Value != DBNull.Value) && (stkLogIDParam.Value != null && stkLogIDParam.Value != DBNull.Value) &&
 					(imeParam.Value != null && imeParam.Value != DBNull.Value) && (stkLogIDParam.Value != null && stkLogIDParam.Value != DBNull.Value))
@@ -151,10 +151,8 @@ namespace SolviTec.AAA
 				{
 					using (SELVAROEntities selvaroContext = DataFactories.ModelFactory.getSELVAROModel())
 					{
-						
-						int? stnACTlogID = AppCredentials.stnACTlogID;
 						ObjectParameter logoutOKParam = new ObjectParameter("logoutOK", typeof(bool));
-						var retVal = selvaroContext.DeauthUser(credentials.uID, AppCredentials.stkLogId, AppCredentials.stnACTlogID, logoutOKParam);
+						selvaroContext.DeauthUser(credentials.uID, AppCredentials.stkLogId, AppCredentials.stnACTlogID, logoutOKParam);
 						if (logoutOKParam.Value != DBNull.Value)
 						{
 							ret = (bool)logoutOKParam.Value;
@@ -182,7 +180,6 @@ namespace SolviTec.AAA
 		public static bool TryAuthModule(DnevnikTipoviModula.TIPOVIMODULA tipModula)
 		{
 			bool ret = false;
-			AppCredentials tempCreds = Authorization.credentials;
 			if (Authorization.credentials != null)
 			{
 				using (SELVAROEntities selvaroContext = DataFactories.ModelFactory.getSELVAROModel())
@@ -192,7 +189,7 @@ namespace SolviTec.AAA
 					ObjectParameter stmodLogID = new ObjectParameter("stmodLogID", typeof(int));
 					try
 					{
-						var ret1 = selvaroContext.AuthModul(stkLogID.Value, tmTipID, stmodLogID);
+						selvaroContext.AuthModul(stkLogID.Value, tmTipID, stmodLogID);
 						if (stmodLogID.Value != null && stmodLogID.Value != DBNull.Value)
 						{
 							Authorization.credentials.stmodLogID = (int)stmodLogID.Value;
@@ -221,7 +218,6 @@ namespace SolviTec.AAA
 		public static bool TryDeAuthModule()
 		{
 			bool ret = false;
-			AppCredentials tempCreds = Authorization.credentials;
 			if (Authorization.credentials != null)
 			{
 				int? stmodLogID = Authorization.credentials.stmodLogID;
@@ -233,7 +229,7 @@ namespace SolviTec.AAA
 					ObjectParameter logoutOKParam = new ObjectParameter("logoutOK", typeof(bool));
 					try
 					{
-						var ret1 = selvaroContext.DeauthModul(stmodLogID,stkLogID,tmTipID,logoutOKParam);
+						selvaroContext.DeauthModul(stmodLogID,stkLogID,tmTipID,logoutOKParam);
 						if (logoutOKParam.Value != null && logoutOKParam.Value != DBNull.Value && (bool)logoutOKParam.Value)
 						{
 							Authorization.credentials.stmodLogID = null;

@@ -46,14 +46,13 @@ namespace SolviTec.CrossReference
 		}
 		public int? getArtikalID(string barkod)
 		{
-			int? artID;
-			artID = null;
+			int? artID = null;
 			BarcodeCrossRef bcr = null;
 			
 			
 			if (barkod != null && barkod.Trim() != "")
 			{
-					bool k = aer.WaitOne();
+					aer.WaitOne();
 					try
 					{
 						
@@ -89,7 +88,7 @@ namespace SolviTec.CrossReference
 
 			if (barkod != null && barkod.Trim() != "")
 			{
-				bool k = aer.WaitOne();
+				aer.WaitOne();
 				try
 				{
 					if (barkodovi != null && barkodovi.Count > 0)

@@ -32,8 +32,6 @@ namespace SolviTec.FileIO
             string ext = "";
             string bare = "";
 
-            AAA.AppCredentials app=AAA.Authorization.credentials;
-
             try
             {
 

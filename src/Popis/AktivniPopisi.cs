@@ -561,8 +561,7 @@ namespace SolviTec.Popis
                 {
                     try
                     {
-                        var cp = _currentPopis;
-                        Popisi p = cp.popis;
+                        Popisi p = _currentPopis.popis;
                         // The count and the matching assignment are reloaded so the check below
                         // reflects the database.
                         model.Entry<Popisi>(p).Reload();
@@ -598,9 +597,8 @@ namespace SolviTec.Popis
                             if (pstn == null)
                             {
                                 PopisiStanice pstn1 = new PopisiStanice();
-                                var popstnID = sta.stnID;
                                 // Throws InvalidOperationException when the station has no stnID.
-                                pstn1.stnID = popstnID.Value;
+                                pstn1.stnID = sta.stnID.Value;
                                 pstn1.popID = _currentPopis.popis.popID;
                                 pstn1.dodeljen = DateTime.Now;
 
