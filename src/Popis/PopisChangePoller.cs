@@ -297,9 +297,8 @@ namespace SolviTec.Popis
                             if (stnIDs != null || stcountchange != prlc[3]) changeFlags |= CHANGED_ENTITY.stanice;
                         }
                     }
-                    // A cast to byte is used because flags combine; any set bit means at least one
-                    // kind changed.
-                    if (((byte)(changeFlags)) > 0)
+                    // Flags combine; any set bit means at least one kind changed.
+                    if (changeFlags != CHANGED_ENTITY.none)
                     {
                         PopisChangeArgs eargs = new PopisChangeArgs() { changeFlags = changeFlags, popIDs = popIDs, popaIDs = popaIDs, stnIDs = stnIDs,popstIDs=popstIDs, Plinecount = pcountchange, PLlinecount = plcountchange, PSlinecount = pscountchange, STlinecount = stcountchange };
                         OnGotChanges(eargs);

@@ -50,8 +50,7 @@ namespace SolviTec.SELVAROArtikli
         /// <returns>Podatak sa deklaracijom.</returns>
         public DeklaracijaData getDeklaracijaByArtID(int artID,short? kodJID, short? tipID)
         {
-            DeklaracijaData ddekl = null;
-            ddekl = getDeklaracijaByArtIDFromCache(artID, kodJID, tipID);
+            DeklaracijaData ddekl = getDeklaracijaByArtIDFromCache(artID, kodJID, tipID);
             // A cache miss includes an entry removed for a kodJID or tipID mismatch, so a changed
             // label is reloaded.
             if (ddekl == null)
@@ -74,13 +73,12 @@ namespace SolviTec.SELVAROArtikli
             aer.WaitOne();
             try
             {
-                // The values are cast to int? so a null on both sides counts as equal and null
-                // against a value counts as different.
+                // A null on both sides counts as equal, and null against a value as different.
                 if (deklaracije.ContainsKey(artID))
                 {
                     while (!deklaracije.TryGetValue(artID, out ddekl)) Thread.SpinWait(10);
                     //provera ukoliko se deklaracija promenila u memoriji
-                    if(((int?)(ddekl.kodJID))!=((int?)(kodJID)) || ((int?)(ddekl.tipID)) != ((int?)(tipID)))
+                    if(ddekl.kodJID != kodJID || ddekl.tipID != tipID)
                     {
                         while (!deklaracije.TryRemove(artID, out ddekl)) Thread.SpinWait(10);
                         // A stale entry is both removed and reported as a miss, so the caller goes

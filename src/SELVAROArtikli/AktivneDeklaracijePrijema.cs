@@ -35,7 +35,7 @@ namespace SolviTec.SELVAROArtikli
                     mmod.Configuration.ProxyCreationEnabled = false;
                     // Filters build on one query, so the print-state and date conditions are
                     // combined with AND.
-                    IQueryable<SELVARO_VW_PrijemiDeklaracije> lddekl = mmod.SELVARO_VW_PrijemiDeklaracije.Select(ddekl => ddekl);
+                    IQueryable<SELVARO_VW_PrijemiDeklaracije> lddekl = mmod.SELVARO_VW_PrijemiDeklaracije;
                     switch (kstamp)
                     {
                         case klasifPoStanjuStp.odstampano: lddekl = lddekl.Where(i => i.printed == true); break;
@@ -61,7 +61,7 @@ namespace SolviTec.SELVAROArtikli
                                 artID = vddekl.artID,
                                 artikal = vddekl.opis,
                                 artikalno = vddekl.artikal,
-                                barkodstr = vddekl.barkod != null ? vddekl.barkod : null,
+                                barkodstr = vddekl.barkod,
                                 brojPolice = vddekl.adrpolice,
                                 brojPolice2 = vddekl.adrpolice2,
                                 ordinal = brojac_dekl++,
@@ -80,7 +80,7 @@ namespace SolviTec.SELVAROArtikli
                 // current.
                 if (DeklaracijeCache != null && DeklaracijeCache.Count > 0)
                 {
-                    IEnumerable<DeklaracijaData> lddekl = DeklaracijeCache.Values.Select(dek => dek);
+                    IEnumerable<DeklaracijaData> lddekl = DeklaracijeCache.Values;
                     switch (kstamp)
                     {
                         case klasifPoStanjuStp.odstampano: lddekl = lddekl.Where(i => i.odstampana==true); break;
